@@ -147,6 +147,7 @@ namespace ZenPortal
                 if (tombstoneText != null) DropTombstone(player, tombstoneText);
                 player.LightningStrike();
                 player.ShowPlayer(false);
+                player.TeleportTo(position, Quaternion.identity, true);
                 player.Delay(.5f, WarmupNewZone);
             }
 

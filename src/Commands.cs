@@ -66,7 +66,7 @@ namespace ZenPortal {
               int group = Random.Range(0, PortalGroup.Max);
               id = new RuneID(biome, chan, group);
               break;
-            } else if(!RuneID.TryParse(first, out id, check: false)) {
+            } else if(!RuneID.TryParse(first, out id, logError: false)) {
               Console.instance.Print($"Invalid argument: {first}");
               Console.instance.Print(Syntax);
               return;

@@ -7,6 +7,7 @@ using System.Linq;
 using UnityEngine;
 using Zen.Interop;
 using Zen.Lib;
+using Log = Zen.Logging<ZenPortal.Plugin>;
 
 namespace ZenPortal
 {
@@ -245,7 +246,7 @@ namespace ZenPortal
                     InventoryGui.instance.Hide();
                     __instance.Message(MessageHud.MessageType.Center, "$msg_consumed " + item.GetName(), 1, item.GetIcon());
                     __instance.GetInventory().RemoveOneItem(item);
-                    _ = Animations.Eat(__instance, item);
+                    Animations.Eat(__instance, item);
 
                     // Positions are pushed as a stack, so the drift target ends up on top and the
                     // point 30 units above the start sits beneath it.
@@ -260,9 +261,9 @@ namespace ZenPortal
                     {
                         Vector3 pos = Configs.PortalDriftTarget.Value;
                         Vector2s zone = ZoneSystem.GetZone(pos);
-                        // The configured y is an offset added to the terrain height of the zone
-                        // that contains the target.
-                        float height = WorldGenerator.instance.GetHeight(zone.x, zone.y);
+                        // The configured y is an offset added to the terrain height at the
+                        // target.
+                        float height = WorldGenerator.instance.GetHeight(pos.x, pos.z);
                         pos.y += height;
                         returnPositions.Push(pos);
                     }
@@ -271,7 +272,7 @@ namespace ZenPortal
                         Heightmap.Biome biome = GetRandomKnownBiome(__instance as Player, runeID.Biome);
                         returnPositions.Push(BiomeTeleport.GetRandomTeleportPosition(biome));
                     }
-                    _ = StatusEffects.PortalDrift.ApplyTo(__instance as Player, returnPositions, message);
+                    StatusEffects.PortalDrift.ApplyTo(__instance as Player, returnPositions, message);
                 },
                 Reject,
                 overlay: true,

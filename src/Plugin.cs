@@ -10,6 +10,7 @@ using UnityEngine;
 using Zen.Interop;
 using Zen.Lib;
 using Zen.Lib.Config;
+using Log = Zen.Logging<ZenPortal.Plugin>;
 
 namespace ZenPortal
 {

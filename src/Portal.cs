@@ -320,7 +320,7 @@ internal static class Portal
         if (!__instance.IsPortal()) return;
         if (!__instance.TryGetComponent<TeleportWorld>(out var teleport)) return;
         if (!teleport.TryGetRuneID(out var runeID)) return;
-        ItemRuneShard.Spawn(runeID, teleport.transform.position);
+        ItemRuneShard.Spawn(runeID, teleport.transform.position, 1);
     }
 
     [HarmonyPrefix]

@@ -10,59 +10,12 @@ using Zen.Lib.Config;
 namespace ZenPortal;
 
 [HarmonyPatch]
-internal static class PortalConnect
+internal static partial class PortalConnect
 {
     /// <summary>
     /// Keyed by the stable hash of the tag; clients hold only what the server last sent.
     /// </summary>
     private static readonly Dictionary<int, TagStatus> PortalTagStatus = new();
-
-    public static TagStatus GetTagStatus(string tag) => GetTagStatus(tag.GetStableHashCode());
-
-    public static TagStatus GetTagStatus(int tagHash) =>
-        !PortalTagStatus.TryGetValue(tagHash, out var status) ? TagStatus.Unconnected : status;
-        
-    public static bool IsTagConnected(int tagHash) => GetTagStatus(tagHash) is TagStatus.Connected;
-        
-    public static bool IsTagConnected(string tag) => IsTagConnected(tag.GetStableHashCode());
-
-    public static bool IsLockedTag(this string tag) => tag.EndsWith("!");
-
-    public static bool IsLockedTag(this string tag, out string? text) => 
-        (text = tag.IsLockedTag() ? tag = tag.Remove(tag.Length - 1) : null) is not null;
-
-    public static void Init()
-    {
-        // Statics should be [re]loaded at game start
-        PortalTagStatus.Clear();
-            
-        // Received by clients
-        ZRoutedRpc.instance.Register<ZPackage>(nameof(RPC_UpdatePortalTagStatus), RPC_UpdatePortalTagStatus);
-            
-        // Received by the server
-        ZRoutedRpc.instance.Register(nameof(RPC_RequestPortalTagStatus), RPC_RequestPortalTagStatus);
-        
-        // Clients ask for the full status once at start; the server builds its own in
-        // ConnectPortals.
-        if (!ZNet.instance.IsServer())
-            ZRoutedRpc.instance.InvokeRoutedRPC(nameof(RPC_RequestPortalTagStatus));
-    }
-        
-    public static void Shutdown()
-    {
-        ZRoutedRpc.instance.Unregister(nameof(RPC_UpdatePortalTagStatus));
-        ZRoutedRpc.instance.Unregister(nameof(RPC_RequestPortalTagStatus));
-    }
-
-    private static void RPC_RequestPortalTagStatus(long sender)
-    {
-        if (!ZNet.instance.IsServer())
-            return;
-            
-        Logging<Plugin>.Info($"Peer is requesting portal tag status. peerID: {sender}");
-        
-        SendPortalTagStatus(sender);
-    }
 
     private static void RPC_UpdatePortalTagStatus(long sender, ZPackage pkg)
     {
@@ -231,12 +184,5 @@ internal static class PortalConnect
             censored = false
         };
         return false;
-    }
-
-    public enum TagStatus : byte
-    {
-        Pending,
-        Connected,
-        Unconnected
     }
 }

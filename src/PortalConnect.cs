@@ -9,7 +9,7 @@ using Zen.Lib;
 namespace ZenPortal;
 
 [HarmonyPatch]
-internal static class PortalConnect
+internal static partial class PortalConnect
 {
     public enum TagStatus : byte
     {
@@ -17,8 +17,6 @@ internal static class PortalConnect
         Connected,
         Unconnected,
     }
-
-    private static readonly Dictionary<int, TagStatus> PortalTagStatus = new();
 
     public static TagStatus GetTagStatus(string tag) => GetTagStatus(tag.GetStableHashCode());
     public static TagStatus GetTagStatus(int tagHash)
@@ -62,152 +60,6 @@ internal static class PortalConnect
 
         SendPortalTagStatus(sender);
     }
-    private static void RPC_UpdatePortalTagStatus(long sender, ZPackage pkg)
-    {
-        if (ZNet.instance.IsServer())
-            return;
-
-        $"Receive portal tag status update from server".Info();
-
-        PortalTagStatus.Clear();
-
-        while (pkg.GetPos() < pkg.Size())
-            PortalTagStatus.Add(pkg.ReadInt(), (TagStatus)pkg.ReadByte());
-    }
-
-    [HarmonyPrefix, HarmonyPatch(typeof(Game), nameof(Game.ConnectPortals))]
-    private static void Game_ConnectPortals_Prefix(Game __instance)
-    {
-        if (!ZNet.instance.IsServer())
-            return;
-
-        var prevPortalStatus = new Dictionary<int, TagStatus>(PortalTagStatus);
-
-        bool IsPortalTagStatusChanged()
-        {
-            if (prevPortalStatus.Count != PortalTagStatus.Count)
-                return true;
-
-            foreach (var (tagHash, status) in PortalTagStatus.AsTuple())
-                if (!prevPortalStatus.TryGetValue(tagHash, out var prevStatus) || prevStatus != status)
-                    return true;
-
-            return false;
-        }
-
-        PortalTagStatus.Clear();
-
-        foreach (var zdo in ZDOMan.instance.GetPortalList())
-        {
-            var tagHash = zdo.GetString(ZDOVars.s_tag).GetStableHashCode();
-            if (!IsTagConnected(tagHash))
-            {
-                var status = zdo.GetConnectionZDOID(ZDOExtraData.ConnectionType.Portal).IsNone()
-                        ? TagStatus.Pending
-                        : TagStatus.Connected;
-                PortalTagStatus[tagHash] = status;
-            }
-        }
-
-        if (ZNet.instance.GetPeerConnections() == 0)
-        {
-            $"No clients connected, aborting send of portal status".Debug();
-            return;
-        }
-
-        if (IsPortalTagStatusChanged())
-            SendPortalTagStatus(0);
-    }
-
-    private static void SendPortalTagStatus(long peerID)
-    {
-        var pack = new ZPackage();
-        foreach (var (tagHash, status) in PortalTagStatus.AsTuple())
-        {
-            pack.Write(tagHash);
-            pack.Write((byte)status);
-        }
-
-        $"Sending {PortalTagStatus.Count} portal tag status to client: {peerID}".Info();
-        ZRoutedRpc.instance.InvokeRoutedRPC(peerID, "RPC_UpdatePortalTagStatus", pack);
-    }
-
-    [HarmonyTranspiler, HarmonyPatch(typeof(Game), nameof(Game.ConnectPortals))]
-    private static IEnumerable<CodeInstruction> Game_ConnectPortals_Transpiler(IEnumerable<CodeInstruction> codes)
-    {
-        bool Inequality(string tag1, string tag2)
-        {
-            // Empty tags never link
-            if (tag1.IsNullOrWhiteSpace() || tag2.IsNullOrWhiteSpace())
-                return true;
-
-            return tag1 != tag2;
-        }
-
-        // Patch game matching rule
-        return new CodeMatcher(codes)
-               .MatchEndForward(
-                    new(OpCodes.Ldsfld, AccessTools.DeclaredField(typeof(ZDOVars), nameof(ZDOVars.s_tag))),
-                    new(OpCodes.Ldstr, ""),
-                    new(OpCodes.Callvirt, AccessTools.Method(typeof(ZDO), nameof(ZDO.GetString), new[] { typeof(int), typeof(string) })),
-                    new(OpCodes.Ldloc_S),
-                    new(OpCodes.Call, AccessTools.DeclaredMethod(typeof(string), "op_Inequality")),
-                    new(OpCodes.Brtrue)
-                ).ThrowIfInvalid("Unable to match IL")
-                .Advance(-1).Set(OpCodes.Call, ((Func<string, string, bool>)Inequality).Method)
-                .InstructionEnumeration();
-    }
-
-    [HarmonyPrefix, HarmonyPatch(typeof(Game), nameof(Game.FindRandomUnconnectedPortal)), HarmonyPriority(Priority.First)]
-    private static bool Prefix_Game_FindRandomUnconnectedPortal(string tag)
-    {
-        if (tag.IsNullOrWhiteSpace())
-            return false;
-
-        return !IsTagConnected(tag);
-    }
-
-    [HarmonyTranspiler, HarmonyPatch(typeof(Game), nameof(Game.FindRandomUnconnectedPortal))]
-    private static IEnumerable<CodeInstruction> Transpiler_Game_FindRandomUnconnectedPortal(IEnumerable<CodeInstruction> codes)
-    {
-        var ZDOGetString = AccessTools.DeclaredMethod(typeof(ZDO), nameof(ZDO.GetString), new[] { typeof(int), typeof(string) });
-
-        static string Callback(ZDO dest, int hash, string defaultValue, ZDO source)
-        {
-            var tag = dest.GetString(hash, defaultValue);
-
-            // Disable linking between different types of portals
-            if (Configs.LinkSameTypeOnly.Value && !tag.IsLockedTag() && dest.GetPrefab() != source.GetPrefab())
-                return null;
-
-            return tag;
-        }
-
-        return new CodeMatcher(codes)
-               .MatchStartForward(
-                    new(OpCodes.Callvirt, ZDOGetString)
-                ).ThrowIfInvalid("Unable to match IL")
-                .Set(OpCodes.Call, ((Func<ZDO, int, string, ZDO, string>)Callback).Method)
-                .Insert(new CodeInstruction(OpCodes.Ldarg_2))
-                .InstructionEnumeration();
-    }
-
-    #endregion
-
-    #region Traveling word tag wraping removal
-
-    [HarmonyPrefix, HarmonyPatch(typeof(TeleportWorld), nameof(TeleportWorld.GetTagInfo))]
-    private static bool TeleportWorld_GetTagInfo(TeleportWorld __instance, ref TeleportWorld.TagInfo __result)
-    {
-        __result = new()
-        {
-            text     = __instance.m_nview.GetZDO()?.GetString(ZDOVars.s_tag, "") ?? string.Empty,
-            censored = false,
-        };
-
-        return false;
-    }
-
     #endregion
 
     #region Set tag

@@ -1,40 +1,17 @@
 using System;
 using UnityEngine;
 using Zen.Lib;
+using Logging = Zen.Logging<ZenPortal.Plugin>;
 
 namespace ZenPortal;
 
-internal class PortalFuel : MonoBehaviour
+internal partial class PortalFuel : MonoBehaviour
 {
     public const float SecPerFuelUnit = 60f; // 1 min per unit of fuel
-
-    private ZNetView _nview;
-    private Portal.PortalType _portalType;
-
-    public ItemDrop? FuelItem =>
-        _portalType switch
-        {
-            Portal.PortalType.PortalWood => GlobalStatic.GetPrefab<ItemDrop>(Configs.FuelItemPortalWood.Value),
-            Portal.PortalType.PortalStone => GlobalStatic.GetPrefab<ItemDrop>(Configs.FuelItemPortalStone.Value),
-            _ => null,
-        };
-
-    private void Awake()
-    {
-        _nview = GetComponent<ZNetView>();
-        _portalType = Portal.GetPortalType(name);
-    }
 
     // ------------------------------------------------------------------------
     // Static methods for fuel management and portal group RPC
     // ------------------------------------------------------------------------
-
-    public static void Init() => RegisterGlobalRPC();
-
-    private static void RegisterGlobalRPC() =>
-        ZRoutedRpc.instance.Register<ZDOID, double>("RPC_SetPortalExpireTime", RPC_SetPortalExpireTime);
-
-    private static void UnregisterGlobalRPC() => ZRoutedRpc.instance.Unregister("RPC_SetPortalExpireTime");
 
     public static void HotRestore()
     {
@@ -45,25 +22,11 @@ internal class PortalFuel : MonoBehaviour
         foreach (var tw in allPortals) tw.gameObject.AddComponent<PortalFuel>();
     }
 
-    public static void Shutdown()
-    {
-        var allPortals = FindObjectsByType<TeleportWorld>(FindObjectsSortMode.None);
-        foreach (var tw in allPortals)
-        {
-            if (tw.TryGetComponent(out PortalFuel component)) Destroy(component);
-        }
-
-        UnregisterGlobalRPC();
-    }
-
     // Max amount of fuel that a portal can store
     public static int MaxUnits => Configs.FuelMax.Value;
 
     // Total fuel remaining
     public double FuelTimeRemaining => Math.Max(0, ExpireTime - ZNet.instance.GetTimeSeconds());
-
-    // Set when fuel runs out
-    private double ExpireTime => _nview.IsValid() ? _nview.GetZDO().GetDouble(ZDOVar.ExpireTime) : 0d;
 
     // Add fuel units, increasing the expire time by <units> minutes
     public void AddFuelUnits(int units)

@@ -1,16 +1,13 @@
 using System.Linq;
 using HarmonyLib;
 using UnityEngine;
+using Logging = Zen.Logging<ZenPortal.Plugin>;
 
 namespace ZenPortal;
 
 [HarmonyPatch]
-internal static class PortalGroup
+internal static partial class PortalGroup
 {
-    public const string PlayerKey = "portalgroup";
-
-    public static int Max => Configs.RuneStonePortalGroups.Value;
-
     public static int GetPortalGroup(this Player player)
     {
         if (!player.TryGetUniqueKeyValue(PlayerKey, out var value)) return 0;
@@ -18,12 +15,6 @@ internal static class PortalGroup
         // Stored values are wrapped by the current Max, so lowering the group count in config
         // remaps old groups instead of going out of range.
         return count % Max;
-    }
-
-    public static void SetPortalGroup(this Player player, int group)
-    {
-        player.RemoveUniqueKeyValue(PlayerKey);
-        player.AddUniqueKeyValue(PlayerKey, group.ToString());
     }
 
     /// <summary>

@@ -4,25 +4,13 @@ using System.Linq;
 using HarmonyLib;
 using UnityEngine;
 using Zen.Lib;
+using Logging = Zen.Logging<ZenPortal.Plugin>;
 
 namespace ZenPortal;
 
 [HarmonyPatch]
-internal static class PortalPlacement
+internal static partial class PortalPlacement
 {
-    private static readonly int GroundRayMask = LayerMask.GetMask(
-        "Default", "Default_small", "static_solid", "terrain");
-    private static readonly List<Heightmap> BiomeEdgesCache = new();
-
-    private static Heightmap.Biome _invalidEdgeBiome;
-    private static int _altitudeDelta, _minTowerHeight;
-
-    private static void ResetState()
-    {
-        _invalidEdgeBiome = Heightmap.Biome.None;
-        _altitudeDelta = _minTowerHeight = 0;
-    }
-
     private static bool IsNearDungeonEntrance(Vector3 position)
     {
         var range = Configs.PreventNearDungeonRange.Value;

@@ -3,6 +3,7 @@ using HarmonyLib;
 using UnityEngine;
 using Zen.Interop;
 using Zen.Lib;
+using Logging = Zen.Logging<ZenPortal.Plugin>;
 
 namespace ZenPortal;
 

@@ -3,6 +3,7 @@ using System.Globalization;
 using System.Text;
 using UnityEngine;
 using Zen.Lib;
+using Logging = Zen.Logging<ZenPortal.Plugin>;
 
 namespace ZenPortal;
 
@@ -106,7 +107,7 @@ internal readonly struct RuneID : IEquatable<RuneID>
         var status = PortalConnect.GetTagStatus(Portal.CreatePortalTag(this));
         return status switch
         {
-            PortalConnect.TagStatus.Available => avail,
+            PortalConnect.TagStatus.Unconnected => avail,
             PortalConnect.TagStatus.Connected => connected,
             _ => pending
         };

@@ -121,7 +121,11 @@ static class RuneLocation
         Animations.Kneel(player, 2f, Cb);
         return true;
         
-        void Cb() {}
+        void Cb()
+        {
+            player.GetInventory().RemoveItem(itemName, reqItemAmt);
+            runestone.FractureShard();
+        }
     }
     
     /// <summary>

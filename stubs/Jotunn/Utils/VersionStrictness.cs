@@ -1,0 +1,11 @@
+// Stand-in for Jotunn (VersionStrictness): which part of the version must match between peers.
+namespace Jotunn.Utils
+{
+    public enum VersionStrictness
+    {
+        None,
+        Major,
+        Minor,
+        Patch
+    }
+}

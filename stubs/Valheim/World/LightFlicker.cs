@@ -1,0 +1,7 @@
+// Stand-in for the game (LightFlicker): makes a light on an item (the Thunderstone's glow) flicker.
+using UnityEngine;
+
+public class LightFlicker : MonoBehaviour
+{
+    public float m_flickerIntensity = 0.1f;
+}

@@ -1,0 +1,18 @@
+// Stand-in for the Zen library (player helpers).
+using System.Collections.Generic;
+
+namespace Zen.Lib
+{
+    public static class PlayerExtensions
+    {
+        public static bool Is(this Player player, Character character) => player && player == character;
+
+        /// <summary>The player exists, is alive and is not in the middle of a teleport.</summary>
+        public static bool IsReady(this Player player) => player && !player.IsDead() && !player.IsTeleporting();
+
+        public static HashSet<Heightmap.Biome> KnownBiomes(this Player player) => new(player.m_knownBiome);
+
+        /// <summary>Whether the player has that much eitr; spending it is left to the caller.</summary>
+        public static bool TryUseEitr(this Player player, float amount) => player.HaveEitr(amount);
+    }
+}
