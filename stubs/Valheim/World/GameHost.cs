@@ -27,7 +27,10 @@ public static class GameHost
     private static readonly List<GameObject> s_prefabs = new();
     private static readonly List<GameObject> s_worldSystems = new();
 
-    public static bool WorldRunning { get; private set; }
+    private static bool s_running;
+
+    /// <summary>A world was started and is still there (Engine.Reset destroys it without StopWorld).</summary>
+    public static bool WorldRunning => s_running && Game.instance;
 
     public static bool Booted => ZNetScene.instance && ObjectDB.instance;
 
@@ -49,7 +52,7 @@ public static class GameHost
     public static Player StartWorld(bool server = true)
     {
         if (!Booted) Boot();
-        if (WorldRunning) StopWorld();
+        StopWorld();
 
         ZDOMan.s_sessionID = SessionID;
         new ZDOMan();
@@ -66,7 +69,7 @@ public static class GameHost
         var terrain = new GameObject("_Terrain") { layer = LayerMask.NameToLayer("terrain") };
         terrain.AddComponent<TerrainCollider>().heightAt = (x, z) => WorldGenerator.instance.GetHeight(x, z);
         s_worldSystems.Add(terrain);
-        WorldRunning = true;
+        s_running = true;
 
         WorldStarted?.Invoke();
         return Game.instance.SpawnPlayer(new Vector3(0f, WorldGenerator.instance.GetHeight(0f, 0f), 0f));
@@ -74,7 +77,7 @@ public static class GameHost
 
     public static void StopWorld()
     {
-        if (!WorldRunning) return;
+        if (!s_running) return;
         if (Game.instance) Game.instance.Logout();
         WorldStopping?.Invoke();
 
@@ -88,7 +91,7 @@ public static class GameHost
         ZDOMan.instance = null;
         ZRoutedRpc.instance = null;
         WorldGenerator.instance = null;
-        WorldRunning = false;
+        s_running = false;
     }
 
     /// <summary>Instantiates a ZNetScene prefab into the running world.</summary>

@@ -43,6 +43,8 @@ public class Localization
 
     private static readonly (string, string)[] English =
     {
+        ("KEY_Use", "E"),
+        ("KEY_AltPlace", "Shift"),
         ("piece_portal", "Portal"),
         ("piece_portal_stone", "Stone portal"),
         ("piece_portal_settag", "Set tag"),
@@ -66,6 +68,14 @@ public class Localization
         ("msg_wrongbiome", "Wrong biome"),
         ("msg_privatezone", "Private zone"),
         ("msg_cantuseitem", "Can't use that here"),
+        ("msg_invalidplacement", "Invalid placement"),
+        ("msg_nomore", "You can't eat more of"),
+        ("msg_isfull", "You are full"),
+        ("msg_dropped", "Dropped"),
+        ("msg_removed", "Removed"),
+        ("inventory_pickup", "Pick up"),
+        ("item_noteleport", "Can't be teleported"),
+        ("item_weight", "Weight"),
         ("msg_stationneedroof", "Needs a roof"),
         ("hud_remove", "Remove"),
         ("hud_eitrrequired", "Not enough eitr"),
@@ -78,6 +88,7 @@ public class Localization
         ("tombstone_text", "Here lies"),
         ("se_puke_name", "Nauseous"),
         ("se_puke_start", "You feel sick"),
+        ("se_slowfall_name", "Slow fall"),
         ("biome_meadows", "Meadows"),
         ("biome_swamp", "Swamp"),
         ("biome_mountain", "Mountain"),

@@ -13,8 +13,8 @@ public class TeleportWorld : MonoBehaviour, Hoverable, Interactable
         public bool censored;
     }
 
-    /// <summary>How far in front of the target portal a traveller arrives.</summary>
-    public float m_exitDistance = 1f;
+    /// <summary>How far in front of the target portal a traveller arrives (clear of its trigger).</summary>
+    public float m_exitDistance = 2f;
 
     public ZNetView m_nview;
 

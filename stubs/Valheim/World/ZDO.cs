@@ -32,11 +32,11 @@ public struct ZDOID : IEquatable<ZDOID>
 /// <summary>Hash keys of the values the game stores on ZDOs.</summary>
 public static class ZDOVars
 {
-    public static int s_tag = "tag".GetStableHashCode();
-    public static int s_tagauthor = "tagauthor".GetStableHashCode();
-    public static int s_location = "location".GetStableHashCode();
-    public static int s_text = "text".GetStableHashCode();
-    public static int s_emote = "emote".GetStableHashCode();
+    public static readonly int s_tag = "tag".GetStableHashCode();
+    public static readonly int s_tagauthor = "tagauthor".GetStableHashCode();
+    public static readonly int s_location = "location".GetStableHashCode();
+    public static readonly int s_text = "text".GetStableHashCode();
+    public static readonly int s_emote = "emote".GetStableHashCode();
 }
 
 public static class ZDOExtraData
@@ -170,12 +170,8 @@ public class ZDOMan
         return portals;
     }
 
-    /// <summary>Sends the ZDO to every peer at once; with a single peer there is no one to send to.</summary>
+    /// <summary>Sends the ZDO to every peer at once; this process is the only peer, so no one else needs it.</summary>
     public void ForceSendZDO(ZDOID id)
     {
-        m_forceSent.Add(id);
     }
-
-    /// <summary>The ZDOs ForceSendZDO was asked to send, for tests.</summary>
-    public readonly List<ZDOID> m_forceSent = new();
 }
