@@ -359,7 +359,7 @@ public class Player : Humanoid
 
     /// <summary>
     /// Host helper (the game does this as the player aims with the hammer): shows the ghost of the
-    /// piece at the point, with the placement valid, and asks SetPlacementGhostValid(true).
+    /// piece at the point, valid unless a ward forbids it (PrivateZone), and sets its validity.
     /// </summary>
     public GameObject MovePlacementGhost(Piece piece, Vector3 point)
     {
@@ -368,8 +368,8 @@ public class Player : Humanoid
         if (!m_placementGhost) m_placementGhost = new GameObject(Utils.GetPrefabName(piece.gameObject.name));
         m_buildPiece = piece;
         m_placementGhost.transform.position = point;
-        m_placementStatus = PlacementStatus.Valid;
-        SetPlacementGhostValid(true);
+        m_placementStatus = PrivateArea.CheckAccess(point, 0f, false) ? PlacementStatus.Valid : PlacementStatus.PrivateZone;
+        SetPlacementGhostValid(m_placementStatus == PlacementStatus.Valid);
         return m_placementGhost;
     }
 
