@@ -94,10 +94,6 @@ internal static partial class PortalConnect
         // Take ownership
         zdo.SetOwner(ZDOMan.GetSessionID());
 
-        // Disable fuel
-        if (tag.IsNullOrWhiteSpace())
-            PortalFuel.SetExpireTime(zdo, 0);
-
         // Disconnect linked portal
         var linkedZDO = ZDOMan.instance.GetZDO(zdo.GetConnectionZDOID(ZDOExtraData.ConnectionType.Portal));
         if (linkedZDO != null)
@@ -107,6 +103,10 @@ internal static partial class PortalConnect
 
             ZDOMan.instance.ForceSendZDO(linkedZDO.m_uid);
         }
+
+        // Disable fuel
+        if (tag.IsNullOrWhiteSpace())
+            PortalFuel.SetExpireTime(zdo, 0);
 
         zdo.UpdateConnection(ZDOExtraData.ConnectionType.Portal, ZDOID.None);
         zdo.Set(ZDOVars.s_tag, tag);
