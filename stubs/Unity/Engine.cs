@@ -169,9 +169,7 @@ namespace UnityEngine
     public static class Time
     {
         public static double timeAsDouble { get; internal set; }
-        public static float time => (float)timeAsDouble;
         public static float deltaTime { get; internal set; }
-        public static float fixedDeltaTime => 0.02f;
         public static int frameCount { get; internal set; }
     }
 
@@ -221,12 +219,5 @@ namespace UnityEngine
         private readonly Func<bool> _predicate;
         public WaitUntil(Func<bool> predicate) => _predicate = predicate;
         public override bool keepWaiting => !_predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> _predicate;
-        public WaitWhile(Func<bool> predicate) => _predicate = predicate;
-        public override bool keepWaiting => _predicate();
     }
 }

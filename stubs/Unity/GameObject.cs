@@ -153,7 +153,6 @@ namespace UnityEngine
     public class Behaviour : Component
     {
         public bool enabled { get; set; } = true;
-        public bool isActiveAndEnabled => enabled && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -188,7 +187,6 @@ namespace UnityEngine
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 up => rotation * Vector3.up;
         public Vector3 right => rotation * Vector3.right;
-        public int childCount => m_children.Count;
 
         public void SetParent(Transform newParent)
         {
@@ -196,8 +194,6 @@ namespace UnityEngine
             _parent = newParent;
             newParent?.m_children.Add(this);
         }
-
-        public Transform GetChild(int index) => m_children[index];
 
         public Transform Find(string childName) => m_children.FirstOrDefault(c => c.name == childName);
 

@@ -30,7 +30,6 @@ namespace UnityEngine
         public Vector3 normalized => magnitude > 1e-5f ? this / magnitude : zero;
 
         public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
-        public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
 
         public static Vector3 operator +(Vector3 a, Vector3 b) => new(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new(a.x - b.x, a.y - b.y, a.z - b.z);
@@ -60,7 +59,6 @@ namespace UnityEngine
         }
 
         public static Vector2 zero => new(0, 0);
-        public float magnitude => (float)Math.Sqrt(x * x + y * y);
 
         public override string ToString() =>
             string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2})", x, y);
@@ -86,32 +84,11 @@ namespace UnityEngine
         public static Quaternion Euler(float x, float y, float z) =>
             Axis(Vector3.up, y) * Axis(Vector3.right, x) * Axis(Vector3.forward, z);
 
-        public static Quaternion LookRotation(Vector3 forward)
-        {
-            var f = forward.normalized;
-            float yaw = (float)(Math.Atan2(f.x, f.z) * Mathf.Rad2Deg);
-            float pitch = (float)(-Math.Asin(Mathf.Clamp(f.y, -1, 1)) * Mathf.Rad2Deg);
-            return Euler(pitch, yaw, 0);
-        }
-
         private static Quaternion Axis(Vector3 axis, float degrees)
         {
             double half = degrees * Mathf.Deg2Rad / 2;
             float s = (float)Math.Sin(half);
             return new Quaternion(axis.x * s, axis.y * s, axis.z * s, (float)Math.Cos(half));
-        }
-
-        public Vector3 eulerAngles
-        {
-            get
-            {
-                var f = this * Vector3.forward;
-                var r = this * Vector3.right;
-                float yaw = (float)(Math.Atan2(f.x, f.z) * Mathf.Rad2Deg);
-                float pitch = (float)(-Math.Asin(Mathf.Clamp(f.y, -1, 1)) * Mathf.Rad2Deg);
-                float roll = (float)(Math.Asin(Mathf.Clamp(r.y, -1, 1)) * Mathf.Rad2Deg);
-                return new Vector3((pitch + 360) % 360, (yaw + 360) % 360, (roll + 360) % 360);
-            }
         }
 
         public static Quaternion operator *(Quaternion a, Quaternion b) => new(
@@ -143,12 +120,6 @@ namespace UnityEngine
         }
 
         public static Color red => new(1, 0, 0);
-        public static Color green => new(0, 1, 0);
-        public static Color blue => new(0, 0, 1);
-        public static Color white => new(1, 1, 1);
-        public static Color black => new(0, 0, 0);
-        public static Color gray => new(0.5f, 0.5f, 0.5f);
-        public static Color yellow => new(1, 0.92156863f, 0.015686275f);
         public static Color clear => new(0, 0, 0, 0);
 
         public static Color operator *(Color c, float d) => new(c.r * d, c.g * d, c.b * d, c.a * d);
@@ -195,9 +166,6 @@ namespace UnityEngine
         public Vector3 min => center - extents;
         public Vector3 max => center + extents;
 
-        public bool Contains(Vector3 p) =>
-            p.x >= min.x && p.x <= max.x && p.y >= min.y && p.y <= max.y && p.z >= min.z && p.z <= max.z;
-
         public float SqrDistance(Vector3 p)
         {
             var c = new Vector3(Mathf.Clamp(p.x, min.x, max.x), Mathf.Clamp(p.y, min.y, max.y),
@@ -219,14 +187,10 @@ namespace UnityEngine
         public static float Abs(float f) => Math.Abs(f);
         public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
         public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
-        public static float Clamp01(float v) => Clamp(v, 0, 1);
         public static int CeilToInt(float f) => (int)Math.Ceiling(f);
         public static int FloorToInt(float f) => (int)Math.Floor(f);
-        public static int RoundToInt(float f) => (int)Math.Round(f, MidpointRounding.ToEven);
-        public static float Sqrt(float f) => (float)Math.Sqrt(f);
         public static float Sin(float f) => (float)Math.Sin(f);
         public static float Cos(float f) => (float)Math.Cos(f);
-        public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
     }
 
     /// <summary>
@@ -295,18 +259,6 @@ namespace UnityEngine
                 {
                     var v = new Vector3(Range(-1f, 1f), Range(-1f, 1f), Range(-1f, 1f));
                     if (v.sqrMagnitude <= 1f) return v;
-                }
-            }
-        }
-
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                while (true)
-                {
-                    var v = new Vector2(Range(-1f, 1f), Range(-1f, 1f));
-                    if (v.x * v.x + v.y * v.y <= 1f) return v;
                 }
             }
         }

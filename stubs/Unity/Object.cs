@@ -77,9 +77,6 @@ namespace UnityEngine
             GameObject.s_live.Where(g => g.activeInHierarchy)
                 .SelectMany(g => g.m_components.OfType<T>()).ToArray();
 
-        public static T FindFirstObjectByType<T>() where T : Object =>
-            FindObjectsByType<T>(FindObjectsSortMode.None).FirstOrDefault();
-
         private static T Clone<T>(T original, Vector3? position, Quaternion? rotation, Transform parent) where T : Object
         {
             if (!original) throw new ArgumentException("The Object you want to instantiate is null.");

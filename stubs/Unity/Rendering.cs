@@ -43,11 +43,8 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) =>
-            new() { texture = texture, rect = rect, name = texture ? texture.name : string.Empty };
+            new() { name = texture ? texture.name : string.Empty };
     }
 
     public class Material : Object
@@ -56,7 +53,7 @@ namespace UnityEngine
 
         public void SetColor(string propertyName, Color color) => _colors[propertyName] = color;
 
-        public Color GetColor(string propertyName) => _colors.TryGetValue(propertyName, out var c) ? c : Color.black;
+        public Color GetColor(string propertyName) => _colors.TryGetValue(propertyName, out var c) ? c : new Color(0, 0, 0);
     }
 
     public class Renderer : Component
@@ -91,14 +88,6 @@ namespace UnityEngine
     public enum KeyCode
     {
         None = 0,
-        Tab = 9,
-        Return = 13,
-        Escape = 27,
-        Space = 32,
-        E = 101,
-        LeftShift = 304,
-        LeftControl = 306,
-        RightAlt = 307,
         LeftAlt = 308,
     }
 }
