@@ -1,8 +1,7 @@
 // Stand-in for BepInEx (BaseUnityPlugin): the MonoBehaviour every plug-in derives from, with its
-// info, log source and config file set up before its Awake runs.
+// info and log source set up before its Awake runs.
 using System;
 using System.Reflection;
-using BepInEx.Configuration;
 using BepInEx.Logging;
 using UnityEngine;
 
@@ -20,14 +19,11 @@ namespace BepInEx
                 Metadata = metadata,
                 Instance = this
             };
-            Logger = new ManualLogSource(metadata.Name);
-            Config = new ConfigFile(metadata.GUID + ".cfg");
+            LogSource = new ManualLogSource(metadata.Name);
         }
 
         public PluginInfo Info { get; }
-        protected ManualLogSource Logger { get; }
-        public ConfigFile Config { get; internal set; }
 
-        internal ManualLogSource LogSource => Logger;
+        internal ManualLogSource LogSource { get; }
     }
 }

@@ -8,8 +8,6 @@ namespace Zen.Lib
         Assembly ModAssembly { get; }
         string ModName { get; }
         void LogInfo(string text);
-        void LogDebug(string text);
-        void LogMessage(string text);
         void RunConfigSync();
         HelpInfo ReadHelpInfo();
     }

@@ -10,9 +10,6 @@ namespace System.Runtime.CompilerServices
     {
         public IgnoresAccessChecksToAttribute(string assemblyName)
         {
-            AssemblyName = assemblyName;
         }
-
-        public string AssemblyName { get; }
     }
 }

@@ -22,8 +22,7 @@ namespace Zen.Lib
         {
             Prefix,
             Postfix,
-            Transpiler,
-            Finalizer
+            Transpiler
         }
 
         public static void Apply(Harmony harmony, Assembly assembly)
@@ -54,8 +53,7 @@ namespace Zen.Lib
                     harmony.Patch(original,
                         prefix: kind == PatchKind.Prefix ? patch : null,
                         postfix: kind == PatchKind.Postfix ? patch : null,
-                        transpiler: kind == PatchKind.Transpiler ? patch : null,
-                        finalizer: kind == PatchKind.Finalizer ? patch : null);
+                        transpiler: kind == PatchKind.Transpiler ? patch : null);
                 }
             }
         }
@@ -65,7 +63,6 @@ namespace Zen.Lib
             if (method.IsDefined(typeof(HarmonyPrefix), false)) return PatchKind.Prefix;
             if (method.IsDefined(typeof(HarmonyPostfix), false)) return PatchKind.Postfix;
             if (method.IsDefined(typeof(HarmonyTranspiler), false)) return PatchKind.Transpiler;
-            if (method.IsDefined(typeof(HarmonyFinalizer), false)) return PatchKind.Finalizer;
             return Enum.TryParse(method.Name, out PatchKind byName) ? byName : null;
         }
 

@@ -59,7 +59,6 @@ namespace Zen.Lib
         {
             Instance = (T)this;
             ZenMods.Loaded.Add(this);
-            Config = global::Zen.Lib.Config.Config.AdoptFile(ModAssembly, Config);
             Terminal = new TerminalCtrl.TerminalController();
             Setup();
 
@@ -149,8 +148,6 @@ namespace Zen.Lib
         Assembly IZenMod.ModAssembly => ModAssembly;
         string IZenMod.ModName => base.Info.Metadata.Name;
         void IZenMod.LogInfo(string text) => Logging<T>.Info(text);
-        void IZenMod.LogDebug(string text) => Logging<T>.Debug(text);
-        void IZenMod.LogMessage(string text) => Logging<T>.Message(text);
         void IZenMod.RunConfigSync() => RunConfigSync();
         HelpInfo IZenMod.ReadHelpInfo() => GetHelpInfo();
 

@@ -78,22 +78,6 @@ namespace BepInEx.Bootstrap
             }
         }
 
-        /// <summary>
-        /// Destroys every loaded plug-in (each gets its OnDestroy) and forgets them, so a test can
-        /// load again.
-        /// </summary>
-        public static void Reset()
-        {
-            foreach (var info in PluginInfos.Values.Reverse().ToArray())
-            {
-                if (info.Instance)
-                {
-                    UnityEngine.Object.Destroy(info.Instance.gameObject);
-                }
-            }
-            PluginInfos.Clear();
-        }
-
         private static IEnumerable<Type> GetLoadableTypes(Assembly assembly)
         {
             try

@@ -14,7 +14,5 @@ namespace BepInEx.Configuration
 
         /// <summary>Turns any value into the nearest accepted one.</summary>
         public abstract object Clamp(object value);
-
-        public abstract bool IsValid(object value);
     }
 }

@@ -18,6 +18,6 @@ namespace BepInEx.Configuration
 
         public override object Clamp(object value) => IsValid(value) ? value : AcceptableValues[0];
 
-        public override bool IsValid(object value) => value is T v && AcceptableValues.Any(x => x.Equals(v));
+        public bool IsValid(object value) => value is T v && AcceptableValues.Any(x => x.Equals(v));
     }
 }

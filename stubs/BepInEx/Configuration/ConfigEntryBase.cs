@@ -6,10 +6,9 @@ namespace BepInEx.Configuration
 {
     public abstract class ConfigEntryBase
     {
-        protected internal ConfigEntryBase(ConfigFile configFile, ConfigDefinition definition, Type settingType,
-            object defaultValue, ConfigDescription description)
+        protected internal ConfigEntryBase(ConfigDefinition definition, Type settingType, object defaultValue,
+            ConfigDescription description)
         {
-            ConfigFile = configFile;
             Definition = definition;
             SettingType = settingType;
             DefaultValue = defaultValue;
@@ -22,7 +21,6 @@ namespace BepInEx.Configuration
             }
         }
 
-        public ConfigFile ConfigFile { get; }
         public ConfigDefinition Definition { get; }
         public ConfigDescription Description { get; }
         public Type SettingType { get; }

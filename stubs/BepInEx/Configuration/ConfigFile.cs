@@ -9,13 +9,6 @@ namespace BepInEx.Configuration
     {
         private readonly Dictionary<ConfigDefinition, ConfigEntryBase> _entries = new();
 
-        public ConfigFile(string configPath)
-        {
-            ConfigFilePath = configPath;
-        }
-
-        public string ConfigFilePath { get; }
-
         /// <summary>
         /// Returns the entry of that section and key, creating it with the default value the first
         /// time; binding the same key again with another type throws.
@@ -27,7 +20,7 @@ namespace BepInEx.Configuration
                 return existing as ConfigEntry<T> ?? throw new ArgumentException(
                     $"The setting {configDefinition} is already bound with the type {existing.SettingType.Name}");
             }
-            var entry = new ConfigEntry<T>(this, configDefinition, defaultValue, configDescription);
+            var entry = new ConfigEntry<T>(configDefinition, defaultValue, configDescription);
             _entries[configDefinition] = entry;
             return entry;
         }

@@ -3,7 +3,6 @@ namespace Jotunn.Utils
 {
     public enum CompatibilityLevel
     {
-        NotEnforced,
         EveryoneMustHaveMod
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for Jotunn (NetworkCompatibilityAttribute): a plug-in's network compatibility rule. With
-// one process as server and only client there is no peer to check against, so it is only recorded.
+// one process as server and only client there is no peer to check against, so it does nothing.
 using System;
 
 namespace Jotunn.Utils
@@ -9,11 +9,6 @@ namespace Jotunn.Utils
     {
         public NetworkCompatibilityAttribute(CompatibilityLevel enforceModOnClients, VersionStrictness enforceSameVersion)
         {
-            EnforceModOnClients = enforceModOnClients;
-            EnforceSameVersion = enforceSameVersion;
         }
-
-        public CompatibilityLevel EnforceModOnClients { get; }
-        public VersionStrictness EnforceSameVersion { get; }
     }
 }

@@ -3,9 +3,6 @@ namespace Jotunn.Utils
 {
     public enum VersionStrictness
     {
-        None,
-        Major,
-        Minor,
         Patch
     }
 }

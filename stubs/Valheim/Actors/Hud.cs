@@ -1,12 +1,9 @@
-// Stand-in for the game (Hud): the heads-up display; a damage flash is counted (nothing is drawn).
+// Stand-in for the game (Hud): the heads-up display; a damage flash draws nothing.
 using UnityEngine;
 
 public class Hud : MonoBehaviour
 {
     public static Hud instance;
-
-    /// <summary>How often the screen flashed red for damage.</summary>
-    public int m_damageFlashes;
 
     private void Awake()
     {
@@ -20,6 +17,5 @@ public class Hud : MonoBehaviour
 
     public void DamageFlash()
     {
-        m_damageFlashes++;
     }
 }

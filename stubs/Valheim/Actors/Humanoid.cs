@@ -15,10 +15,6 @@ public class Humanoid : Character
     public ItemDrop.ItemData m_hiddenRightItem;
     public ItemDrop.ItemData m_hiddenLeftItem;
 
-    /// <summary>The item shown in the hand while it is being used (eaten) and for how long still.</summary>
-    public GameObject m_useHandVisual;
-    public float m_useHandVisualTimer;
-
     protected Inventory m_inventory = new("Inventory", 8, 4);
 
     protected override void Awake()
@@ -26,16 +22,6 @@ public class Humanoid : Character
         base.Awake();
         m_visEquipment = GetComponent<VisEquipment>();
         if (!m_visEquipment) m_visEquipment = gameObject.AddComponent<VisEquipment>();
-    }
-
-    protected override void Update()
-    {
-        base.Update();
-        if (m_useHandVisualTimer > 0f)
-        {
-            m_useHandVisualTimer -= Time.deltaTime;
-            if (m_useHandVisualTimer <= 0f) m_useHandVisual = null;
-        }
     }
 
     public Inventory GetInventory() => m_inventory;
@@ -143,19 +129,14 @@ public class Humanoid : Character
         return true;
     }
 
-    /// <summary>Shows the item in the hand for the given seconds (as while eating it).</summary>
+    /// <summary>Shows the item in the hand for the given seconds (as while eating it); nothing is drawn.</summary>
     public void SetUseHandVisual(GameObject prefab, float time)
     {
-        m_useHandVisual = prefab;
-        m_useHandVisualTimer = time;
     }
 
-    /// <summary>Dresses the outfit in the items now held.</summary>
+    /// <summary>Dresses the outfit in the items now held (nothing is drawn).</summary>
     public void SetupVisEquipment(VisEquipment visEq, bool isRagdoll)
     {
-        if (!visEq) return;
-        visEq.m_rightItem = m_rightItem?.m_dropPrefab ? m_rightItem.m_dropPrefab.name : string.Empty;
-        visEq.m_leftItem = m_leftItem?.m_dropPrefab ? m_leftItem.m_dropPrefab.name : string.Empty;
     }
 
     /// <summary>Tells that the item was taken (into the inventory).</summary>

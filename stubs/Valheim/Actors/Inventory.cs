@@ -6,14 +6,12 @@ using UnityEngine;
 
 public class Inventory
 {
-    public string m_name;
     private readonly int m_width;
     private readonly int m_height;
     private readonly List<ItemDrop.ItemData> m_inventory = new();
 
     public Inventory(string name, int w, int h)
     {
-        m_name = name;
         m_width = w;
         m_height = h;
     }
@@ -119,8 +117,6 @@ public class Inventory
             if (item.m_stack <= 0) m_inventory.Remove(item);
         }
     }
-
-    public void RemoveAll() => m_inventory.Clear();
 
     /// <summary>Moves every item of the other inventory that fits here (as into a tombstone).</summary>
     public void MoveAll(Inventory fromInventory)

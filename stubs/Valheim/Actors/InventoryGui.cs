@@ -1,7 +1,7 @@
 // Stand-in for the game (InventoryGui, InventoryGrid, InventoryElement, UITooltip): the inventory
 // screen. While it is shown it redraws the player's grid every frame: one element per item with
 // its slot, its stack count (shown for stackable items) and its tooltip. Clicking an item selects
-// (picks up / puts down), splits or drops it; right-clicking uses it.
+// (picks up / puts down) or splits it; right-clicking uses it.
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using TMPro;
@@ -58,13 +58,12 @@ public class InventoryGui : MonoBehaviour
 
     /// <summary>
     /// A click on a slot of the grid: Select picks the item up, or puts the held item down there
-    /// (swapping with what lies there); Split moves half of a stack to a free slot; Drop drops it.
+    /// (swapping with what lies there); Split moves half of a stack to a free slot.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void OnSelectedItem(InventoryGrid grid, ItemDrop.ItemData item, Vector2i pos, InventoryGrid.Modifier mod)
     {
         var inventory = grid.m_inventory;
-        var player = Player.m_localPlayer;
         switch (mod)
         {
             case InventoryGrid.Modifier.Split:
@@ -73,11 +72,6 @@ public class InventoryGui : MonoBehaviour
                 half.m_stack = item.m_stack / 2;
                 item.m_stack -= half.m_stack;
                 inventory.AddItemToFreeSlot(half);
-                return;
-            case InventoryGrid.Modifier.Drop:
-                if (item != null && player) player.DropItem(inventory, item, item.m_stack);
-                return;
-            case InventoryGrid.Modifier.Move:
                 return;
             default:
                 if (m_dragItem == null)
@@ -105,8 +99,6 @@ public class InventoryGrid : MonoBehaviour
     {
         Select,
         Split,
-        Move,
-        Drop,
     }
 
     public Inventory m_inventory;
@@ -142,7 +134,6 @@ public class InventoryGrid : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void CreateItemTooltip(ItemDrop.ItemData item, UITooltip tooltip)
     {
-        tooltip.m_topic = item.m_shared.m_name;
         tooltip.m_text = item.GetTooltip();
     }
 }
@@ -156,9 +147,8 @@ public class InventoryElement
     public UITooltip m_tooltip = new();
 }
 
-/// <summary>The tooltip of a UI element: a topic and a text.</summary>
+/// <summary>The tooltip of a UI element: its text.</summary>
 public class UITooltip
 {
-    public string m_topic = string.Empty;
     public string m_text = string.Empty;
 }

@@ -6,14 +6,13 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 
-public class ItemDrop : MonoBehaviour, Hoverable
+public class ItemDrop : MonoBehaviour
 {
     [Serializable]
     public class ItemData
     {
         public enum ItemType
         {
-            None,
             Material,
             Consumable,
             Misc,
@@ -92,8 +91,6 @@ public class ItemDrop : MonoBehaviour, Hoverable
         if (m_itemData.m_stack > 1) text += " x" + m_itemData.m_stack;
         return Localization.instance.Localize(text + "\n[<color=yellow><b>$KEY_Use</b></color>] $inventory_pickup");
     }
-
-    public string GetHoverName() => m_itemData.m_shared.m_name;
 
     /// <summary>Puts a copy of the item, amount of it, into the world as its drop prefab.</summary>
     public static ItemDrop DropItem(ItemData item, int amount, Vector3 position, Quaternion rotation)

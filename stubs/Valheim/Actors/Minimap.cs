@@ -6,13 +6,7 @@ public class Minimap : MonoBehaviour
 {
     public enum PinType
     {
-        Icon0,
-        Icon1,
-        Icon2,
-        Icon3,
         Death,
-        Bed,
-        None,
     }
 
     public class PinData
@@ -20,8 +14,6 @@ public class Minimap : MonoBehaviour
         public string m_name;
         public PinType m_type;
         public Vector3 m_pos;
-        public bool m_save;
-        public bool m_checked;
     }
 
     public static Minimap instance;
@@ -40,7 +32,7 @@ public class Minimap : MonoBehaviour
 
     public PinData AddPin(Vector3 pos, PinType type, string name, bool save, bool isChecked)
     {
-        var pin = new PinData { m_pos = pos, m_type = type, m_name = name, m_save = save, m_checked = isChecked };
+        var pin = new PinData { m_pos = pos, m_type = type, m_name = name };
         m_pins.Add(pin);
         return pin;
     }

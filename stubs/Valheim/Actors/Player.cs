@@ -13,27 +13,15 @@ public class Player : Humanoid
     {
         Valid,
         Invalid,
-        BlockedbyPlayer,
-        NoBuildZone,
         PrivateZone,
-        MoreSpace,
-        NoTeleportArea,
-        ExtensionMissingStation,
         WrongBiome,
-        NeedCultivated,
-        NeedDirt,
-        NotInDungeon,
     }
 
-    /// <summary>A food being digested: it gives its health, stamina and eitr until its time runs out.</summary>
+    /// <summary>A food being digested until its time runs out.</summary>
     public class Food
     {
         public string m_name;
-        public ItemDrop.ItemData m_item;
         public float m_time;
-        public float m_health;
-        public float m_stamina;
-        public float m_eitr;
     }
 
     public static Player m_localPlayer;
@@ -64,8 +52,6 @@ public class Player : Humanoid
     public GameObject m_placementGhost;
     public PlacementStatus m_placementStatus = PlacementStatus.Invalid;
     public bool m_placementGhostValid;
-
-    public bool m_sleeping;
 
     private bool m_godMode;
     private bool m_teleporting;
@@ -181,8 +167,6 @@ public class Player : Humanoid
 
     public bool IsGodMode() => m_godMode;
 
-    public float GetEitr() => m_eitr;
-
     public bool HaveEitr(float amount = 0f) => m_eitr >= amount;
 
     public void UseEitr(float eitr)
@@ -212,11 +196,7 @@ public class Player : Humanoid
         m_foods.Add(new Food
         {
             m_name = shared.m_name,
-            m_item = item,
             m_time = shared.m_foodBurnTime,
-            m_health = shared.m_food,
-            m_stamina = shared.m_foodStamina,
-            m_eitr = shared.m_foodEitr,
         });
         return true;
     }
@@ -268,11 +248,8 @@ public class Player : Humanoid
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void SetSleeping(bool sleep)
     {
-        m_sleeping = sleep;
         if (m_zanim) m_zanim.SetBool("sleeping", sleep);
     }
-
-    public bool IsSleeping() => m_sleeping;
 
     #endregion
 

@@ -17,8 +17,6 @@ public class SEMan
         m_character = character;
     }
 
-    public List<StatusEffect> GetStatusEffects() => m_statusEffects;
-
     /// <summary>
     /// Adds a copy of the effect, set up for the character, and returns it. An effect of the same
     /// name already on the character is returned instead (with its time restarted when resetTime).

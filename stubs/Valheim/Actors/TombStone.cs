@@ -25,6 +25,4 @@ public class TombStone : MonoBehaviour
         m_nview.GetZDO().Set(s_ownerName, ownerName);
         m_nview.GetZDO().Set(s_owner, ownerUID);
     }
-
-    public string GetOwnerName() => m_nview && m_nview.IsValid() ? m_nview.GetZDO().GetString(s_ownerName) : string.Empty;
 }

@@ -14,8 +14,6 @@ public class YesNoPopup : PopupBase
 {
     public readonly string m_header;
     public readonly string m_text;
-    public readonly bool m_overlay;
-    public readonly bool m_keepOpen;
     private readonly PopupButtonCallback m_yesCallback;
     private readonly PopupButtonCallback m_noCallback;
 
@@ -26,8 +24,6 @@ public class YesNoPopup : PopupBase
         m_text = text;
         m_yesCallback = yesCallback;
         m_noCallback = noCallback;
-        m_overlay = overlay;
-        m_keepOpen = keepOpen;
     }
 
     /// <summary>The Yes button.</summary>

@@ -8,8 +8,6 @@ public class Console : MonoBehaviour
 {
     public class ConsoleCommand
     {
-        public string Command;
-        public string Description;
         public bool IsCheat;
         public Action<string[]> Run;
     }
@@ -38,7 +36,7 @@ public class Console : MonoBehaviour
 
     public static void AddCommand(string name, string description, Action<string[]> run, bool isCheat)
     {
-        s_commands[name] = new ConsoleCommand { Command = name, Description = description, IsCheat = isCheat, Run = run };
+        s_commands[name] = new ConsoleCommand { IsCheat = isCheat, Run = run };
     }
 
     public void Print(string text)

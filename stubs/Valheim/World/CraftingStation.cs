@@ -3,7 +3,7 @@
 using System.Runtime.CompilerServices;
 using UnityEngine;
 
-public class CraftingStation : MonoBehaviour, Hoverable, Interactable
+public class CraftingStation : MonoBehaviour, Interactable
 {
     public string m_name = string.Empty;
     public float m_useDistance = 3f;
@@ -11,8 +11,6 @@ public class CraftingStation : MonoBehaviour, Hoverable, Interactable
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public string GetHoverText() => Localization.instance.Localize(m_name + "\n[E] $piece_use");
-
-    public string GetHoverName() => m_name;
 
     /// <summary>Opens the crafting menu (not modelled) when the station is usable.</summary>
     public bool Interact(Humanoid user, bool hold, bool alt)

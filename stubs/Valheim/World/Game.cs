@@ -12,9 +12,6 @@ public class Game : MonoBehaviour
 
     public float m_connectPortalsInterval = 5f;
 
-    /// <summary>Set by Logout.</summary>
-    public bool m_shuttingDown;
-
     private float m_connectPortalsTimer;
 
     private void Awake()
@@ -51,7 +48,6 @@ public class Game : MonoBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void Logout()
     {
-        m_shuttingDown = true;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

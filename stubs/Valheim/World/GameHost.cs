@@ -118,7 +118,7 @@ public static class GameHost
             MakeSprite("mapicon_portal");
             MakeSprite("SlowFall");
 
-            foreach (var fx in new[] { "sfx_equip", "sfx_eat", "sfx_build_hammer_stone", "vfx_puke", "sfx_puke", "fx_guardstone_permitted_removed", "vfx_portal_connected" })
+            foreach (var fx in new[] { "sfx_equip", "sfx_eat", "sfx_build_hammer_stone", "vfx_puke", "sfx_puke", "fx_guardstone_permitted_removed" })
                 Effect(fx);
             var lever = Effect("fx_incinerator_lever");
             Child(lever, "Sparks");

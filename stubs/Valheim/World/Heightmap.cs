@@ -27,7 +27,6 @@ public class Heightmap : MonoBehaviour
     {
         Edge = 1,
         Median = 2,
-        Everything = 3,
     }
 
     /// <summary>One index per biome (None = 0), for compact storage.</summary>
@@ -59,8 +58,6 @@ public class Heightmap : MonoBehaviour
     /// <summary>Biomes at the corners: (-x,-z), (+x,-z), (-x,+z), (+x,+z).</summary>
     public CornerBiome[] m_cornerBiomes = new CornerBiome[4];
 
-    public Vector2s m_zone;
-
     /// <summary>Biome at the point (of the tile that holds it).</summary>
     public static Biome FindBiome(Vector3 point) =>
         WorldGenerator.instance != null ? WorldGenerator.instance.GetBiome(point) : Biome.None;
@@ -91,8 +88,6 @@ public class Heightmap : MonoBehaviour
         return false;
     }
 
-    public float GetHeight(float x, float z) => WorldGenerator.instance.GetHeight(x, z);
-
     private static Heightmap GetTile(Vector2s zone)
     {
         if (s_tiles.TryGetValue(zone, out var tile) && tile) return tile;
@@ -100,7 +95,6 @@ public class Heightmap : MonoBehaviour
         var go = new GameObject($"Terrain_{zone.x}_{zone.y}");
         go.transform.position = centre;
         tile = go.AddComponent<Heightmap>();
-        tile.m_zone = zone;
         int n = 0;
         foreach (var dz in new[] { -32f, 32f })
         foreach (var dx in new[] { -32f, 32f })

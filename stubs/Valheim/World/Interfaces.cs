@@ -1,15 +1,7 @@
-// Stand-in for the game (Interactable, Hoverable): what the player can use and what shows a hover
-// text.
+// Stand-in for the game (Interactable): what the player can use.
 public interface Interactable
 {
     bool Interact(Humanoid user, bool hold, bool alt);
 
     bool UseItem(Humanoid user, ItemDrop.ItemData item);
-}
-
-public interface Hoverable
-{
-    string GetHoverText();
-
-    string GetHoverName();
 }

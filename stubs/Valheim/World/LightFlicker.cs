@@ -3,5 +3,4 @@ using UnityEngine;
 
 public class LightFlicker : MonoBehaviour
 {
-    public float m_flickerIntensity = 0.1f;
 }

@@ -84,7 +84,6 @@ public class Localization
         ("error_disconnected", "Not connected"),
         ("location_start_temple", "Start temple"),
         ("menu_no", "No"),
-        ("menu_yes", "Yes"),
         ("tombstone_text", "Here lies"),
         ("se_puke_name", "Nauseous"),
         ("se_puke_start", "You feel sick"),

@@ -26,13 +26,6 @@ public class ObjectDB : MonoBehaviour
         return null;
     }
 
-    public GameObject GetItemPrefab(int hash)
-    {
-        foreach (var item in m_items)
-            if (item && item.name.GetStableHashCode() == hash) return item;
-        return null;
-    }
-
     /// <summary>
     /// The item prefab of an item, found by its shared data (the same object, or one with the same
     /// item name, as copies of an item have).

@@ -15,7 +15,6 @@ public class Piece : MonoBehaviour
     }
 
     public string m_name = string.Empty;
-    public string m_description = string.Empty;
     public Sprite m_icon;
     public Requirement[] m_resources = Array.Empty<Requirement>();
     public CraftingStation m_craftingStation;

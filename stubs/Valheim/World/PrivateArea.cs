@@ -7,7 +7,6 @@ public class PrivateArea : MonoBehaviour
 {
     public static readonly List<PrivateArea> s_allAreas = new();
 
-    public string m_name = "$piece_guardstone";
     public float m_radius = 32f;
     public bool m_enabled = true;
 

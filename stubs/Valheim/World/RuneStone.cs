@@ -2,15 +2,13 @@
 using System.Runtime.CompilerServices;
 using UnityEngine;
 
-public class RuneStone : MonoBehaviour, Hoverable, Interactable
+public class RuneStone : MonoBehaviour, Interactable
 {
     public string m_name = "$piece_lore";
     public string m_text = string.Empty;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public string GetHoverText() => Localization.instance.Localize(m_name + "\n[E] $piece_rune_read");
-
-    public string GetHoverName() => m_name;
 
     /// <summary>Shows the stone's text to the one who reads it.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]

@@ -5,7 +5,7 @@
 using System.Runtime.CompilerServices;
 using UnityEngine;
 
-public class TeleportWorld : MonoBehaviour, Hoverable, Interactable
+public class TeleportWorld : MonoBehaviour, Interactable
 {
     public struct TagInfo
     {

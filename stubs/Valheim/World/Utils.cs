@@ -1,7 +1,6 @@
 // Stand-in for the game (Utils, Vector2i, Vector2s, string hashing): small value types and helpers the
 // game shares between its systems.
 using System;
-using UnityEngine;
 
 public static class Utils
 {
@@ -15,8 +14,6 @@ public static class Utils
         int cut = name.IndexOfAny(new[] { '(', ' ' });
         return cut < 0 ? name : name.Substring(0, cut);
     }
-
-    public static string GetPrefabName(GameObject gameObject) => GetPrefabName(gameObject.name);
 }
 
 public static class StringExtensionMethods

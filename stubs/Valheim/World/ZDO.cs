@@ -43,7 +43,6 @@ public static class ZDOExtraData
 {
     public enum ConnectionType : byte
     {
-        None,
         Portal,
     }
 }
@@ -76,12 +75,10 @@ public class ZDO
     internal void Invalidate() => m_valid = false;
 
     public Vector3 GetPosition() => m_position;
-    public void SetPosition(Vector3 position) => m_position = position;
     public Quaternion GetRotation() => m_rotation;
     public void SetRotation(Quaternion rotation) => m_rotation = rotation;
     public int GetPrefab() => m_prefab;
 
-    public long GetOwner() => m_owner;
     public void SetOwner(long owner) => m_owner = owner;
     public bool HasOwner() => m_owner != 0;
     public bool IsOwner() => m_owner != 0 && m_owner == ZDOMan.GetSessionID();
@@ -90,13 +87,11 @@ public class ZDO
         m_strings.TryGetValue(hash, out var value) ? value : defaultValue;
 
     public int GetInt(int hash, int defaultValue = 0) => m_ints.TryGetValue(hash, out var value) ? value : defaultValue;
-    public long GetLong(int hash, long defaultValue = 0) => m_longs.TryGetValue(hash, out var value) ? value : defaultValue;
 
     public double GetDouble(int hash, double defaultValue = 0) =>
         m_doubles.TryGetValue(hash, out var value) ? value : defaultValue;
 
     public void Set(int hash, string value) => m_strings[hash] = value ?? string.Empty;
-    public void Set(int hash, int value) => m_ints[hash] = value;
     public void Set(int hash, long value) => m_longs[hash] = value;
     public void Set(int hash, double value) => m_doubles[hash] = value;
 
@@ -114,8 +109,6 @@ public class ZDO
     {
         if (GetConnectionZDOID(type) != target) SetConnection(type, target);
     }
-
-    public override string ToString() => $"ZDO {m_uid} prefab {m_prefab} at {m_position}";
 }
 
 public class ZDOMan

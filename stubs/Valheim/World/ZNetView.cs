@@ -26,9 +26,4 @@ public class ZNetView : MonoBehaviour
     public bool IsValid() => m_zdo != null && m_zdo.IsValid();
 
     public bool IsOwner() => IsValid() && m_zdo.IsOwner();
-
-    public void ClaimOwnership()
-    {
-        if (IsValid()) m_zdo.SetOwner(ZDOMan.GetSessionID());
-    }
 }

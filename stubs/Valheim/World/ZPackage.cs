@@ -3,7 +3,6 @@
 using System;
 using System.IO;
 using System.Text;
-using UnityEngine;
 
 public class ZPackage
 {
@@ -30,12 +29,8 @@ public class ZPackage
     public byte[] GetArray() => m_stream.ToArray();
 
     public void Write(int value) => m_writer.Write(value);
-    public void Write(uint value) => m_writer.Write(value);
     public void Write(byte value) => m_writer.Write(value);
-    public void Write(long value) => m_writer.Write(value);
-    public void Write(float value) => m_writer.Write(value);
     public void Write(double value) => m_writer.Write(value);
-    public void Write(bool value) => m_writer.Write(value);
     public void Write(string value) => m_writer.Write(value ?? string.Empty);
 
     public void Write(byte[] value)
@@ -50,26 +45,14 @@ public class ZPackage
         m_writer.Write(id.ID);
     }
 
-    public void Write(Vector3 v)
-    {
-        m_writer.Write(v.x);
-        m_writer.Write(v.y);
-        m_writer.Write(v.z);
-    }
-
     /// <summary>Writes a whole package (its bytes, not its read position) as one value.</summary>
     public void Write(ZPackage package) => Write(package.GetArray());
 
     public int ReadInt() => m_reader.ReadInt32();
-    public uint ReadUInt() => m_reader.ReadUInt32();
     public byte ReadByte() => m_reader.ReadByte();
-    public long ReadLong() => m_reader.ReadInt64();
-    public float ReadSingle() => m_reader.ReadSingle();
     public double ReadDouble() => m_reader.ReadDouble();
-    public bool ReadBool() => m_reader.ReadBoolean();
     public string ReadString() => m_reader.ReadString();
     public byte[] ReadByteArray() => m_reader.ReadBytes(m_reader.ReadInt32());
     public ZDOID ReadZDOID() => new(m_reader.ReadInt64(), m_reader.ReadUInt32());
-    public Vector3 ReadVector3() => new(m_reader.ReadSingle(), m_reader.ReadSingle(), m_reader.ReadSingle());
     public ZPackage ReadPackage() => new(ReadByteArray());
 }

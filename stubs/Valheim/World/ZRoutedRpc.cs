@@ -3,7 +3,6 @@
 // the arguments still travel through a ZPackage, so handlers get copies as over the network.
 using System;
 using System.Collections.Generic;
-using UnityEngine;
 
 public class ZRoutedRpc
 {
@@ -76,17 +75,9 @@ public class ZRoutedRpc
     {
         switch (value)
         {
-            case int v: pkg.Write(v); break;
-            case uint v: pkg.Write(v); break;
-            case long v: pkg.Write(v); break;
-            case float v: pkg.Write(v); break;
             case double v: pkg.Write(v); break;
-            case bool v: pkg.Write(v); break;
-            case byte v: pkg.Write(v); break;
             case string v: pkg.Write(v); break;
-            case byte[] v: pkg.Write(v); break;
             case ZDOID v: pkg.Write(v); break;
-            case Vector3 v: pkg.Write(v); break;
             case ZPackage v: pkg.Write(v); break;
             case null: throw new ArgumentNullException(nameof(value), "RPC arguments cannot be null");
             default: throw new ArgumentException($"Unsupported RPC argument type {value.GetType()}");
@@ -97,17 +88,9 @@ public class ZRoutedRpc
     {
         object value = Type.GetTypeCode(typeof(T)) switch
         {
-            TypeCode.Int32 => pkg.ReadInt(),
-            TypeCode.UInt32 => pkg.ReadUInt(),
-            TypeCode.Int64 => pkg.ReadLong(),
-            TypeCode.Single => pkg.ReadSingle(),
             TypeCode.Double => pkg.ReadDouble(),
-            TypeCode.Boolean => pkg.ReadBool(),
-            TypeCode.Byte => pkg.ReadByte(),
             TypeCode.String => pkg.ReadString(),
-            _ when typeof(T) == typeof(byte[]) => pkg.ReadByteArray(),
             _ when typeof(T) == typeof(ZDOID) => pkg.ReadZDOID(),
-            _ when typeof(T) == typeof(Vector3) => pkg.ReadVector3(),
             _ when typeof(T) == typeof(ZPackage) => pkg.ReadPackage(),
             _ => throw new ArgumentException($"Unsupported RPC parameter type {typeof(T)}"),
         };

@@ -41,24 +41,10 @@ namespace Zen.Lib.Config
         {
             if (!Files.TryGetValue(assembly, out ConfigFile file))
             {
-                file = new ConfigFile(assembly.GetName().Name + ".cfg");
+                file = new ConfigFile();
                 Files[assembly] = file;
             }
             return file;
-        }
-
-        /// <summary>
-        /// The config file a mod's plug-in uses: the one its settings were already defined in, else
-        /// the plug-in's own, which later definitions then go to.
-        /// </summary>
-        internal static ConfigFile AdoptFile(Assembly assembly, ConfigFile pluginFile)
-        {
-            if (Files.TryGetValue(assembly, out ConfigFile file))
-            {
-                return file;
-            }
-            Files[assembly] = pluginFile;
-            return pluginFile;
         }
     }
 }

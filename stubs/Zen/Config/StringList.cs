@@ -6,6 +6,5 @@ namespace Zen.Lib.Config
 {
     public class StringList : List<string>
     {
-        public override string ToString() => string.Join(", ", this);
     }
 }

@@ -22,11 +22,5 @@ namespace Zen.Lib
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static void Info(this string text) => ZenMods.Find(Assembly.GetCallingAssembly())?.LogInfo(text);
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public static void Debug(this string text) => ZenMods.Find(Assembly.GetCallingAssembly())?.LogDebug(text);
-
-        [MethodImpl(MethodImplOptions.NoInlining)]
-        public static void Message(this string text) => ZenMods.Find(Assembly.GetCallingAssembly())?.LogMessage(text);
     }
 }

@@ -42,7 +42,5 @@ namespace Zen.Lib
             }
             return requirements.ToArray();
         }
-
-        public static Vector3 XZY(this Vector3 v) => new(v.x, v.z, v.y);
     }
 }
