@@ -260,7 +260,6 @@ namespace ZenPortal
                     if (UnityEngine.Random.value <= Configs.PortalDriftSuccessChance.Value)
                     {
                         Vector3 pos = Configs.PortalDriftTarget.Value;
-                        Vector2s zone = ZoneSystem.GetZone(pos);
                         // The configured y is an offset added to the terrain height at the
                         // target.
                         float height = WorldGenerator.instance.GetHeight(pos.x, pos.z);
