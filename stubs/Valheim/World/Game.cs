@@ -57,7 +57,8 @@ public class Game : MonoBehaviour
         // Check the links: a link to a portal that is gone or links elsewhere is dropped; while
         // the partner carries another tag than the portal, both ends are unlinked and the portal
         // is paired anew. (The tag comparison is this loop's condition, a backward brtrue, which
-        // the IL that mods match expects; see DESIGN.md, IL shapes.)
+        // the IL that mods match expects; see DESIGN.md, IL shapes. The body writes Link out so
+        // that it is too long for the short branch form brtrue.s.)
         foreach (ZDO zdo in portals)
         {
             ZDOID targetID = zdo.GetConnectionZDOID(ZDOExtraData.ConnectionType.Portal);
