@@ -22,7 +22,7 @@ namespace ZenPortal
         [HarmonyPatch(typeof(CraftingStation), nameof(CraftingStation.GetHoverText))]
         private static void CraftingStation_GetHoverText(CraftingStation __instance, ref string __result)
         {
-            if (!__instance.IsMageTable())
+            if (!Configs.RuneShardMageTable.Value || !__instance.IsMageTable())
             {
                 return;
             }
@@ -75,7 +75,7 @@ namespace ZenPortal
             __runOriginal = false;
             __result = true;
 
-            if (!player.TryUseEitr(EitrUseAmount)) 
+            if (!player.HaveEitr(EitrUseAmount)) 
             {
                 player.Message(MessageHud.MessageType.Center, "$hud_eitrrequired");
                 return;

@@ -345,9 +345,9 @@ internal static class Portal
     /// <returns>False when restricted</returns>
     private static bool CanTeleport(this TeleportWorld teleport, Player player, bool showMessage)
     {
-        // The travel rules apply only to portal types flagged in the known-biome config; other
+        // The travel rules apply only to portal types flagged in one of the travel configs; other
         // types always pass.
-        if (!Configs.TravelKnownBiome.Value.HasFlag(teleport.GetPortalType()))
+        if (!(Configs.TravelKnownBiome.Value | Configs.TravelRequireRoof.Value | Configs.TravelRequireWalls.Value).HasFlag(teleport.GetPortalType()))
             return true;
 
         if (!player)
@@ -361,7 +361,7 @@ internal static class Portal
         if (!teleport.IsCovered(showMessage)) 
             return false;
 
-        if (player.IsBiomeKnown(teleport.GetConnectedBiome())) return true;
+        if (!Configs.TravelKnownBiome.Value.HasFlag(teleport.GetPortalType()) || player.IsBiomeKnown(teleport.GetConnectedBiome())) return true;
             
         if (showMessage) 
             player.Message(MessageHud.MessageType.Center, "$portal_travel_unknown");

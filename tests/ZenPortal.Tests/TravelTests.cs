@@ -101,15 +101,19 @@ public class TravelTests : IDisposable
         Assert.Equal(arrives && !god, PortalSickness.IsSick(_player));
     }
 
-    [Fact]
-    public void Types_not_flagged_for_known_destination_skip_the_travel_rules()
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void Types_not_flagged_for_known_destination_skip_only_the_biome_rule(bool covered)
     {
         Pair("portal_stone", Unknown);
         Configs.TravelKnownBiome.Value = Portal.PortalType.PortalWood;
+        if (covered) Cover(_a, 4, true);
 
         Walk(_a);
 
-        Assert.True(At(_b));
+        Assert.Equal(covered, At(_b));
+        if (!covered) Assert.Equal("The portal needs walls around it", Host.LastMessage);
     }
 
     // J18: arrival through a portal; the puke's kneel also sets the input delay (J21).

@@ -11,8 +11,5 @@ namespace Zen.Lib
         public static bool IsReady(this Player player) => player && !player.IsDead() && !player.IsTeleporting();
 
         public static HashSet<Heightmap.Biome> KnownBiomes(this Player player) => new(player.m_knownBiome);
-
-        /// <summary>Whether the player has that much eitr; spending it is left to the caller.</summary>
-        public static bool TryUseEitr(this Player player, float amount) => player.HaveEitr(amount);
     }
 }
