@@ -347,7 +347,8 @@ internal static class Portal
     {
         // The travel rules apply only to portal types flagged in one of the travel configs; other
         // types always pass.
-        if (!(Configs.TravelKnownBiome.Value | Configs.TravelRequireRoof.Value | Configs.TravelRequireWalls.Value).HasFlag(teleport.GetPortalType()))
+        PortalType portalType = teleport.GetPortalType();
+        if (!(Configs.TravelKnownBiome.Value | Configs.TravelRequireRoof.Value | Configs.TravelRequireWalls.Value).HasFlag(portalType))
             return true;
 
         if (!player)
@@ -361,7 +362,7 @@ internal static class Portal
         if (!teleport.IsCovered(showMessage)) 
             return false;
 
-        if (!Configs.TravelKnownBiome.Value.HasFlag(teleport.GetPortalType()) || player.IsBiomeKnown(teleport.GetConnectedBiome())) return true;
+        if (!Configs.TravelKnownBiome.Value.HasFlag(portalType) || player.IsBiomeKnown(teleport.GetConnectedBiome())) return true;
             
         if (showMessage) 
             player.Message(MessageHud.MessageType.Center, "$portal_travel_unknown");
