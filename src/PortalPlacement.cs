@@ -13,7 +13,7 @@ internal static partial class PortalPlacement
 {
     private static readonly int GroundRayMask = LayerMask.GetMask("Default", "Default_small", "static_solid", "terrain");
 
-    #region Api
+    #region State
 
     private static Heightmap.Biome _invalidEdgeBiome;
     private static int _altitudeDelta;

@@ -10,7 +10,7 @@ internal partial class PortalFuel : MonoBehaviour
     public const float SecPerFuelUnit = 60f; // 1 min per unit of fuel
 
     // ------------------------------------------------------------------------
-    // Static methods for fuel management and portal group RPC
+    // Static methods for fuel management and its RPC
     // ------------------------------------------------------------------------
 
     public static void HotRestore()
