@@ -63,12 +63,12 @@ namespace ZenPortal
                     if (ZoneSystem.IsLavaPreHeightmap(position)) continue;
 
                     // is a safe zone, store 
-                    if (!SafeBiomeTeleportPositions.TryGetValue(biome, out List<Vector2i> list2))
+                    if (!SafeBiomeTeleportPositions.TryGetValue(biome, out List<Vector2i> positions))
                     {
-                        SafeBiomeTeleportPositions[biome] = list2 = new List<Vector2i>();
+                        SafeBiomeTeleportPositions[biome] = positions = new List<Vector2i>();
                     }
 
-                    list2.Add(new(x, z));
+                    positions.Add(new(x, z));
                     ++zoneCount;
                 }
             }
@@ -104,9 +104,9 @@ namespace ZenPortal
             // same zone. The saved state is then restored so other random users are not disturbed.
             UnityEngine.Random.State state = UnityEngine.Random.state;
             UnityEngine.Random.InitState(runeID.Identity);
-            int num = UnityEngine.Random.Range(0, zones.Count);
+            int index = UnityEngine.Random.Range(0, zones.Count);
             UnityEngine.Random.state = state;
-            var zone = zones[num];
+            var zone = zones[index];
             float height = WorldGenerator.instance.GetHeight(zone.x, zone.y);
             return new Vector3(zone.x, height + yOffset, zone.y);
         }

@@ -380,14 +380,14 @@ internal static class Portal
     {
         float GetMinSupportIntercept(WearNTear wnt)
         {
-            if (!wnt.IsPortal(out var comparePortalType))
+            if (!wnt.IsPortal(out var portalType))
                 return wnt.GetMinSupport();
             // When only stone portals are configured, the game's own minimum support is left
             // unchanged.
             if (Configs.CraftRequiresHeavySupport.Value is PortalType.PortalStone)
                 return wnt.GetMinSupport();
             // Flagged types need 100 support; portals not flagged drop to 10.
-            return Configs.CraftRequiresHeavySupport.Value.HasFlag(comparePortalType) ? 100 : 10;
+            return Configs.CraftRequiresHeavySupport.Value.HasFlag(portalType) ? 100 : 10;
         }
         var getMinSupportMethod = AccessTools.DeclaredMethod(typeof(WearNTear), nameof(WearNTear.GetMinSupport));
         var intercept = new Func<WearNTear, float>(GetMinSupportIntercept);

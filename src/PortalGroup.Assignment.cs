@@ -11,10 +11,10 @@ internal static partial class PortalGroup
     public static int GetPortalGroup(this Player player)
     {
         if (!player.TryGetUniqueKeyValue(PlayerKey, out var value)) return 0;
-        if (!int.TryParse(value, out var count)) return 0;
+        if (!int.TryParse(value, out var group)) return 0;
         // Stored values are wrapped by the current Max, so lowering the group count in config
         // remaps old groups instead of going out of range.
-        return count % Max;
+        return group % Max;
     }
 
     /// <summary>

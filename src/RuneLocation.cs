@@ -52,12 +52,12 @@ static class RuneLocation
                     
         if (IsValidLocation(gameObject.name)) return true;
 
-        var znet = gameObject.GetComponentInParent<ZNetView>();
+        var nview = gameObject.GetComponentInParent<ZNetView>();
         // Without a valid ZNetView there is no ZDO to read, so the stone is treated as not part of
         // a listed location.
-        if (!znet || !znet.IsValid()) return false;
+        if (!nview || !nview.IsValid()) return false;
                 
-        var zdo = znet.GetZDO();
+        var zdo = nview.GetZDO();
         var location = zdo.GetInt(ZDOVars.s_location);
 
         return IsValidLocation(location);

@@ -95,10 +95,10 @@ internal class PortalSickness : SE_Stats
 
         // Borrows the start effects and message of the Pukeberries consume effect, and throws if
         // that prefab is absent.
-        if (!GlobalStatic.TryGetPrefab<ItemDrop>("Pukeberries", out var peberry))
+        if (!GlobalStatic.TryGetPrefab<ItemDrop>("Pukeberries", out var pukeberries))
             throw new Exception("Could not find Pukeberries, prefab missing!");
 
-        var se = peberry!.m_itemData.m_shared.m_consumeStatusEffect;
+        var se = pukeberries!.m_itemData.m_shared.m_consumeStatusEffect;
         m_startEffects = se.m_startEffects;
         m_startMessage = se.m_startMessage;
         m_startMessageType = se.m_startMessageType;
@@ -196,11 +196,11 @@ internal class PortalSickness : SE_Stats
     {
         se = null;
         if (!player) return false;
-        var sm = player.GetSEMan();
-        foreach (var mr in effects)
+        var seMan = player.GetSEMan();
+        foreach (var effectName in effects)
         {
-            se = ObjectDB.instance.GetStatusEffect(mr.GetStableHashCode());
-            if (se && sm.HaveStatusEffect(se!.NameHash()))
+            se = ObjectDB.instance.GetStatusEffect(effectName.GetStableHashCode());
+            if (se && seMan.HaveStatusEffect(se!.NameHash()))
                 return true;
         }
 
@@ -311,7 +311,7 @@ internal class PortalSickness : SE_Stats
     {
         // Saves the remaining time every 2 seconds, so after a relog up to 2 seconds of sickness
         // can come back.
-        while (SE(ref player, ref sickness))
+        while (SaveTimeLeft(player, sickness))
             yield return new WaitForSeconds(2f);
 
         // Only remove on not sick
@@ -319,7 +319,7 @@ internal class PortalSickness : SE_Stats
             player.m_customData.Remove(KeyTimeLeft);
     }
 
-    private static bool SE(ref Player player, ref StatusEffect sickness)
+    private static bool SaveTimeLeft(Player player, StatusEffect sickness)
     {
         if (!IsEnabled) return false;
         // Not sick
