@@ -34,7 +34,7 @@ namespace ZenPortal
         public static void Kneel(this Player player, float seconds, System.Action onFinished = null,
             bool autoStand = true)
         {
-            player.StartEmote("Kneel".ToLowerInvariant(), true);
+            player.StartEmote("kneel", true);
             PlayerController.SetTakeInputDelay(seconds);
             player.Delay(seconds, () =>
             {

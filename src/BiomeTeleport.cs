@@ -44,7 +44,7 @@ namespace ZenPortal
             Plugin.Info("Building biome zone cache...");
             // Samples a square grid of one point per zone size across the configured world radius.
             // With radius 10000 and zone size 64 that is 313 x 313 samples.
-            int worldRadius = Mathf.CeilToInt((float)Configs.CompatibilityWorldSize.Value);
+            int worldRadius = Configs.CompatibilityWorldSize.Value;
             int increment = Mathf.CeilToInt(ZoneSystem.instance.m_zoneSize);
             SafeBiomeTeleportPositions.Clear();
             int zoneCount = 0;

@@ -38,13 +38,12 @@ namespace ZenPortal
 
                 // Each round XORs the left half with a keyed function of the right half, then
                 // swaps the halves. Four rounds mix both halves twice.
-                uint value2 = value;
                 for (int round = 0; round < 4; round++)
                 {
-                    value2 = MixRound(value2, seed, round, widths[round].leftBits, widths[round].rightBits);
+                    value = MixRound(value, seed, round, widths[round].leftBits, widths[round].rightBits);
                 }
 
-                return value2 & mask;
+                return value & mask;
             }
 
             /// <summary>
@@ -68,15 +67,14 @@ namespace ZenPortal
 
                 var widths = BuildWidths(leftBits0, rightBits0);
 
-                uint value2 = value;
                 // Undoes the rounds in reverse order with the same widths and round keys. XOR
                 // cancels the round function exactly, so this needs no inverse of RoundFunction.
                 for (int round = 3; round >= 0; round--)
                 {
-                    value2 = UnmixRound(value2, seed, round, widths[round].leftBits, widths[round].rightBits);
+                    value = UnmixRound(value, seed, round, widths[round].leftBits, widths[round].rightBits);
                 }
 
-                return value2 & mask;
+                return value & mask;
             }
 
             static (int leftBits, int rightBits)[] BuildWidths(int leftBits0, int rightBits0)
@@ -119,13 +117,12 @@ namespace ZenPortal
                 uint newLeft = value & leftMask;
 
                 uint key = RoundKey(seed, round, rightBits);
-                uint right = rRight;
-                uint rFunc = RoundFunction(right, key, leftBits);
+                uint rFunc = RoundFunction(rRight, key, leftBits);
                 uint left = (newLeft ^ rFunc) & leftMask;
 
                 // The exact inverse of MixRound's packing: the left half returns to the top and
                 // the right half to the bottom.
-                return (left << rightBits) | right;
+                return (left << rightBits) | rRight;
             }
 
             static uint RoundFunction(uint x, uint key, int outBits)
@@ -194,10 +191,7 @@ namespace ZenPortal
 
             uint mask = GetMask(bits);
             Plugin.Message($"Verify mixer for {bits} bits");
-            if (VerifyMixer("BitPermuter", (x, seed) => BitPermuter.Mix(x, seed, bits), (x, seed) => BitPermuter.Unmix(x, seed, bits), mask)
-               )
-                return true;
-            return false;
+            return VerifyMixer("BitPermuter", (x, seed) => BitPermuter.Mix(x, seed, bits), (x, seed) => BitPermuter.Unmix(x, seed, bits), mask);
         }
 
         private static bool VerifyMixer(string label, Func<uint, uint, uint> mix, Func<uint, uint, uint> unmix, uint mask)

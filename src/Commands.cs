@@ -34,7 +34,7 @@ namespace ZenPortal {
       public override string Syntax => "Syntax: {0} ".Inject(SyntaxName) +
         "-random [biome] [channel] [group] | [hexID]";
       public override string Description =>
-        $"Create new runestones with a given ID and optional biome, or random ID if random is specified.";
+        "Create new runestones with a given ID and optional biome, or random ID if random is specified.";
 
       public override bool IsCheat => true;
       public override void Exec(string[] args) {

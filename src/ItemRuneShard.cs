@@ -62,7 +62,7 @@ namespace ZenPortal
                 Icons = sprite ? new[] { sprite } : null,
                 StackSize = 1
             });
-            _ = ItemManager.Instance.AddItem(item);
+            ItemManager.Instance.AddItem(item);
 
             // These edits run after AddItem because they change the registered prefab, which
             // Prefab can only find once it exists.
@@ -232,7 +232,7 @@ namespace ZenPortal
                 {
                     return targetBiome;
                 }
-                _ = Log.Info("Target biome is not known, selecting random biome from known biomes instead");
+                Log.Info("Target biome is not known, selecting random biome from known biomes instead");
                 HashSet<Heightmap.Biome> knownBiomes = player.KnownBiomes();
                 return knownBiomes.Any()
                     ? knownBiomes.ElementAt(UnityEngine.Random.Range(0, knownBiomes.Count))
@@ -309,7 +309,7 @@ namespace ZenPortal
             }
 
             // Shards whose data is missing or fails to parse show INVALID in place of the count.
-            string runeIdStr = $"<color=red>INVALID</color>";
+            string runeIdStr = "<color=red>INVALID</color>";
             if (item.TryGetRuneID(out RuneID runeID))
             {
                 UIColor linkColor = runeID.GetLinkStatusColorInventory();

@@ -9,7 +9,7 @@ namespace ZenPortal
     internal static class MageTable
     {
         /// <summary>
-        /// The same amount is checked before the popup opens and spent again on confirm.
+        /// The same amount is checked before the popup opens and spent on confirm.
         /// </summary>
         const float EitrUseAmount = 20f;
 
@@ -114,7 +114,7 @@ namespace ZenPortal
                     // Eitr is spent only after every check has passed, so a refused jump costs
                     // nothing.
                     player.UseEitr(EitrUseAmount);
-                    _ = player.GetInventory().RemoveItem(item);
+                    player.GetInventory().RemoveItem(item);
                     BiomeTeleport.TeleportToRuneAddress(player, runeID);
                 },
                 Reject,

@@ -83,7 +83,7 @@ internal partial class PortalFuel : MonoBehaviour
 
         // An ownerless ZDO is claimed by the server so the write still lands; any other non-owner
         // only skips the write.
-        if ((zdo.IsOwner() || (!zdo.HasOwner() && ZNet.instance.IsServer())))
+        if (zdo.IsOwner() || (!zdo.HasOwner() && ZNet.instance.IsServer()))
         {
             if (!zdo.HasOwner()) zdo.SetOwner(ZDOMan.GetSessionID());
             Logging.Info($"Set expire time on portal at {zdo.GetPosition()}: {expireTime:N}");

@@ -82,7 +82,7 @@ internal partial class PortalFuel : MonoBehaviour
         }
         else
         {
-            $"Portal ZDOID not found".Info();
+            "Portal ZDOID not found".Info();
         }
     }
 

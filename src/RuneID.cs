@@ -171,7 +171,7 @@ internal readonly struct RuneID : IEquatable<RuneID>
         const Heightmap.BiomeIndex wrappingBiomes = Heightmap.BiomeIndex.Size;
         // Codes at or above the biome index count wrap around, so a parsed ID never gives an
         // unknown biome index.
-        return BiomeHelpers.ToBiome((Heightmap.BiomeIndex) (byte) (code % (byte) wrappingBiomes));
+        return BiomeHelpers.ToBiome((Heightmap.BiomeIndex) (code % (byte) wrappingBiomes));
     }
 
     private static byte BiomeToByte(Heightmap.Biome biome) => (byte) BiomeHelpers.ToBiomeIndex(biome);

@@ -373,8 +373,7 @@ internal class PortalSickness : SE_Stats
         if (!_runStartEffects) return false;
 
         Info("Triggering puke FX");
-        var c = __instance.m_character;
-        if (c is Player player)
+        if (__instance.m_character is Player player)
             player.Delay(5f, () =>
             {
                 player.HideHandItems(false);
