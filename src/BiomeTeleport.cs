@@ -192,7 +192,7 @@ namespace ZenPortal
 
         [HarmonyPatch(typeof(TombStone), "Setup")]
         [HarmonyPostfix]
-        [HarmonyPriority(200)]
+        [HarmonyPriority(Priority.Low)]
         static void TombStone_Setup(TombStone __instance)
         {
             if (_tombstoneText == null) return;

@@ -62,7 +62,7 @@ namespace ZenPortal {
               // Random.Range with int bounds excludes the upper bound, so every index lands inside
               // the array and channel 0-31 and group 0 to Max-1 stay in range.
               var biome = biomes[Random.Range(0, biomes.Length)];
-              int chan = Random.Range(0, 32);
+              int chan = Random.Range(0, RuneID.MaxChannel);
               int group = Random.Range(0, PortalGroup.Max);
               id = new RuneID(biome, chan, group);
               break;

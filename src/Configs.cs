@@ -273,7 +273,7 @@ namespace ZenPortal
         /// </summary>
         public static readonly ConfigEntry<int> RuneStonePortalGroups = Config.Define(
             true, "Portal - Rune", "Rune Shard - Portal Groups", 1,
-            Config.AcceptRange(1, 32),
+            Config.AcceptRange(1, RuneID.MaxGroup),
             "Total number of portal groups available. Each group is a slightly diff version of reality.\r\nLarger servers with many players can have the players in diff groups so they don't all see the same symbols.\r\nSmall friends may want to all share the same reality, in which case one shared group is enough.\r\nEach Runestone will look the same to all players who are part of the same group.\r\nIf two players are in different groups and stand at the same Runestone they will see diff symbols.\r\nIf they are in the same group they will see the same symbols at that Runestone.\r\nGroups are controlled via the player key: portalgroup\r\nNote, group 0 is the default group if no group is assigned.\r\nTo have all players see the same symbols set this to 1 to force all players into the same group.\r\nIf this config is greater than 1 then players are assigned to a random group if they do not have one when they next login.\r\nAdmin command syntax:\r\n- zen_portalgroup N\r\nSet another player's group who is logged on:\r\n- Turn on command relay in Zen.ModLib configs:\r\n- relay playername zen_portalgroup N\r\nRemove a player from all groups and let the system assign them a random one on next login:\r\n- first, figure out what group they are in using listkeys, then remove their key:\r\n- relay playername removekeyplayer portalgroup N\r\n- ask the player to logout/login to allow the system to assign a new group, or kick them to force it.");
 
         /// <summary>
@@ -282,7 +282,7 @@ namespace ZenPortal
         /// </summary>
         public static readonly ConfigEntry<int> RuneStoneChannelsPerBiome = Config.Define(
             true, "Portal - Rune", "Rune Shard - Channels Per Biome", 4,
-            Config.AcceptRange(1, 32),
+            Config.AcceptRange(1, RuneID.MaxChannel),
             "Total number of unique channels available per biome.\r\nHigher numbers make it easier to find open channels on Runestone.\r\nLower numbers make it harder and requires venturing into different biomes to find open channels.\r\nNOTE: Changing this on existing worlds may cause existing Runestones to be assigned different symbols.");
 
         public static readonly ConfigEntry<int> PortalDriftSeconds = Config.Define(

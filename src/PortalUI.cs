@@ -97,7 +97,7 @@ internal static class PortalUI
         __runOriginal = false;
         __result = false;
 
-        if (item.GetPrefabName() != "ZenRuneShard") return;
+        if (item.GetPrefabName() != ItemRuneShard.PrefabName) return;
 
         // Avoid edit portal if cannot access ward
         if (!__instance.CanAccessWard(true)) return;

@@ -9,7 +9,7 @@ namespace ZenPortal.StatusEffects;
 [HarmonyPatch]
 class PortalDrift : SE_Stats
 {
-    static readonly int SEHash = "SE_ZenPortal_PortalDrift".GetStableHashCode();
+    static readonly int SEHash = Name.GetStableHashCode();
     
     const string Name = "SE_ZenPortal_PortalDrift";
     const int WarningSeconds = 10;
