@@ -134,9 +134,9 @@ internal class PortalSickness : SE_Stats
         }
 
         // Custom cures go here
-        if (HaveAnySE(player, Configs.PortalSicknessCureStatusEffects.Value, out var rs))
+        if (HaveAnySE(player, Configs.PortalSicknessCureStatusEffects.Value, out var cure))
         {
-            Info($"Removing {Name} with {rs!.m_name}"); // Remove Sickness
+            Info($"Removing {Name} with {cure!.m_name}"); // Remove Sickness
             Cure(player);
             return;
         }
@@ -271,10 +271,10 @@ internal class PortalSickness : SE_Stats
             return;
         }
 
-        if (HaveAnySE(player, Configs.PortalSicknessProtectionStatusEffects.Value, out var rs))
+        if (HaveAnySE(player, Configs.PortalSicknessProtectionStatusEffects.Value, out var protection))
         {
-            Info($"Protected from {Name} because of {rs!.m_name}");
-            player.Message(MessageHud.MessageType.Center, "$menu_no $se_portal_sickness_name" + ": " + rs.m_name);
+            Info($"Protected from {Name} because of {protection!.m_name}");
+            player.Message(MessageHud.MessageType.Center, "$menu_no $se_portal_sickness_name" + ": " + protection.m_name);
             return;
         }
 

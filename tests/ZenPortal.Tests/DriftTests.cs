@@ -70,7 +70,7 @@ public class DriftTests : System.IDisposable
         Assert.Contains("eat", player.m_zanim.m_triggers);
         Assert.True(PortalDrift.IsActive());
 
-        Engine.Run(4.7f); // struck: the grave is left and the player, hidden, is on the way (G15)
+        Engine.Run(4.7f); // struck: the grave is left and the player, hidden, is on the way
         var grave = Object.FindObjectsByType<TombStone>(FindObjectsSortMode.None).Single();
         Assert.Equal("$tombstone_text " + Plains.ToMysticSymbols(), grave.m_nview.GetZDO().GetString(ZDOVars.s_text));
         Assert.Equal(5, grave.GetInventory().CountItems(stone.m_shared.m_name));
@@ -81,7 +81,7 @@ public class DriftTests : System.IDisposable
         Assert.True(player.IsTeleporting());
 
         Engine.Run(2.3f);
-        Assert.Equal(new Vector3(Far.x, Far.y + Ground(Far), Far.z), player.transform.position); // G14
+        Assert.Equal(new Vector3(Far.x, Far.y + Ground(Far), Far.z), player.transform.position);
         Assert.True(player.m_visEquipment.m_bodyModel.gameObject.activeSelf);
         Assert.Equal(Inverted, Red);
         Assert.True(SlowFalling(player));

@@ -63,7 +63,7 @@ public class TravelTests : IDisposable
 
     private static ItemDrop.ItemData Item(string name) => ObjectDB.instance.GetItemPrefab(name).GetComponent<ItemDrop>().m_itemData.Clone();
 
-    // J14: walls are checked before the roof; three walls shelter 7 of 8 sides (over 80 %), two 6 of 8.
+    // Walls are checked before the roof; three walls shelter 7 of 8 sides (over 80 %), two 6 of 8.
     [Theory]
     [InlineData(4, true, null)]
     [InlineData(3, true, null)]
@@ -82,7 +82,7 @@ public class TravelTests : IDisposable
         if (refusal != null) Assert.Equal(refusal, Host.LastMessage);
     }
 
-    // J14: wood needs no cover; an unknown destination biome refuses unless god mode or the type is not flagged.
+    // Wood needs no cover; an unknown destination biome refuses unless god mode or the type is not flagged.
     [Theory]
     [InlineData("portal_wood", false, false, true)]
     [InlineData("portal_wood", true, false, false)]
@@ -116,7 +116,7 @@ public class TravelTests : IDisposable
         if (!covered) Assert.Equal("The portal needs walls around it", Host.LastMessage);
     }
 
-    // J18: arrival through a portal; the puke's kneel also sets the input delay (J21).
+    // Arrival through a portal; the puke's kneel also sets the input delay.
     [Fact]
     public void Arriving_makes_the_player_sick_and_puke_losing_a_food_a_second_then_kneel()
     {
@@ -177,7 +177,7 @@ public class TravelTests : IDisposable
         Assert.Equal(!inventoryOpen && (look || !delay), player.GetComponent<PlayerController>().TakeInput(look));
     }
 
-    // J18: a sick player tries another trip; the sickness message replaces the game's while it blocks travel.
+    // A sick player tries another trip; the sickness message replaces the game's while it blocks travel.
     [Theory]
     [InlineData(true, "You are too sick to travel through a portal")]
     [InlineData(false, null)]
@@ -282,7 +282,7 @@ public class TravelTests : IDisposable
         Assert.False(PukeShown());
     }
 
-    // J18: no sickness with duration 0, from a teleport not through a portal, or for a player this client does not own.
+    // No sickness with duration 0, from a teleport not through a portal, or for a player this client does not own.
     [Theory]
     [InlineData("duration 0")]
     [InlineData("teleport")]
